@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Design;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -118,8 +119,20 @@ namespace J2
     /// <summary>
     /// A folder picker for a string property in the property grid.
     /// </summary>
-    public class GenericFolderEditor : System.Windows.Forms.Design.FolderNameEditor
+    public class GenericFolderEditor : UITypeEditor
     {
+        public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
+        {
+            return UITypeEditorEditStyle.Modal;
+        }
+
+        public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+        {
+            using (var dialog = new FolderBrowserDialog { SelectedPath = value as string })
+            {
+                return dialog.ShowDialog() == DialogResult.OK ? dialog.SelectedPath : value;
+            }
+        }
     }
 
     public static class Project_Public

@@ -52,7 +52,12 @@ namespace IBSPI
             }
             _Status = value;
             lblStatus.Text = Message ?? value.ToString();
+            // Painted and sent to the screen at once: the caller may go on to wait on this thread.
             lblStatus.Refresh();
+            using (Graphics screen = lblStatus.CreateGraphics())
+            {
+                screen.Flush(System.Drawing.Drawing2D.FlushIntention.Sync);
+            }
             btnGetAuthorisation.Enabled = value == enumAuthorisationStatus.NotStarted || value == enumAuthorisationStatus.Failed;
             RaiseButtonStatusEvent(value == enumAuthorisationStatus.Authorised, value != enumAuthorisationStatus.Authorised);
         }
