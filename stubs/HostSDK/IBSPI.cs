@@ -37,7 +37,7 @@ namespace IBSPI
         event TenderedAmountChangedEventHandler TenderedAmountChanged;
         event SetButtonStatusEventHandler SetButtonStatus;
 
-        decimal TenderedAmount { get; set; }
+        decimal TenderedAmount { get; }
         string SlipPrinterTenderedText(int PrinterCharactersPerLine);
         List<TenderedPaymentBreakdown> GetTenderedPaymentBreakdownList();
     }
