@@ -99,8 +99,7 @@ namespace Host
                 cancel.Click += (sender, e) =>
                 {
                     tender.Cancel();
-                    if (tender.get_Status(null) != Status.InProgress)
-                        window.Close();
+                    window.Close();
                 };
                 done.Click += (sender, e) =>
                 {

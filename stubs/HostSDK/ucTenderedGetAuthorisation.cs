@@ -1,7 +1,6 @@
 // Stand-in for the point-of-sale host's plug-in SDK: the base control of a tender option that asks
 // for an authorisation, and the amount box it holds.
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
