@@ -137,10 +137,8 @@ namespace WelneNor
             // read byte to memory
             using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
             {
-                // Only ASCII is supported here: each character becomes one byte, so the byte count
-                // equals XMLString.Length. A non-ASCII character is written as '?' rather than
-                // failing.
-                stream.Write(Encoding.ASCII.GetBytes(XMLString), 0, XMLString.Length);
+                // The text is written as UTF-8, the encoding SerializeToXML reads it back with.
+                stream.Write(Encoding.UTF8.GetBytes(XMLString), 0, Encoding.UTF8.GetByteCount(XMLString));
                 stream.Seek(0, SeekOrigin.Begin);
                 // An empty string writes nothing, so the stream is empty and the defaults from the
                 // constructor are returned instead of a deserialize error.

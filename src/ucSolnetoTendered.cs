@@ -428,7 +428,7 @@ namespace WelneNor
                 decimal Amount;
                 // Text that doesn't parse is treated as zero, so it is rejected by the next check
                 // along with negative amounts.
-                if (!decimal.TryParse(this.txtTenderedAount.Text, out Amount)) Amount = 0.0m;
+                if (!decimal.TryParse((string)this.txtTenderedAount.Invoke(new Func<string>(() => txtTenderedAount.Text)), out Amount)) Amount = 0.0m;
                 if (Amount <= 0.0m) throw new myAppException("Invalid amount!");
 
                 var PayAmount = Amount.ToString();

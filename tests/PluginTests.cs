@@ -41,9 +41,9 @@ namespace WelneNor.Tests
         [Fact]
         public void SettingsXmlKeepsEveryFieldAndEmptyGivesDefaults()
         {
-            var settings = new clsPluginSettings { Enabled = false, SortOrder = 9, ShopID = "S1", POSID = "P1", MerchantID = "M1", WorkingDirectory = "/tmp/solneto" };
+            var settings = new clsPluginSettings { Enabled = false, SortOrder = 9, ShopID = "S1", POSID = "P1", MerchantID = "M1", WorkingDirectory = "/tmp/café" };
             var back = clsPluginSettings.DeserializeFromXML(settings.SerializeToXML());
-            Assert.Equal((false, (byte)9, "S1", "P1", "M1", "/tmp/solneto"), (back.Enabled, back.SortOrder, back.ShopID, back.POSID, back.MerchantID, back.WorkingDirectory));
+            Assert.Equal((false, (byte)9, "S1", "P1", "M1", "/tmp/café"), (back.Enabled, back.SortOrder, back.ShopID, back.POSID, back.MerchantID, back.WorkingDirectory));
             var defaults = clsPluginSettings.DeserializeFromXML("");
             Assert.Equal((true, (byte)150, "", "", "", null), (defaults.Enabled, defaults.SortOrder, defaults.ShopID, defaults.POSID, defaults.MerchantID, defaults.WorkingDirectory));
         }
