@@ -138,7 +138,8 @@ namespace WelneNor
             using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
             {
                 // The text is written as UTF-8, the encoding SerializeToXML reads it back with.
-                stream.Write(Encoding.UTF8.GetBytes(XMLString), 0, Encoding.UTF8.GetByteCount(XMLString));
+                byte[] bytes = Encoding.UTF8.GetBytes(XMLString);
+                stream.Write(bytes, 0, bytes.Length);
                 stream.Seek(0, SeekOrigin.Begin);
                 // An empty string writes nothing, so the stream is empty and the defaults from the
                 // constructor are returned instead of a deserialize error.
