@@ -32,7 +32,7 @@ namespace WelneNor
         {
             this._ContextMenuStrip = null;
             // This defaults to the machine name.
-            this.GetSuffixName = WelneNor.My.MyProject.Computer.Name;
+            this.GetSuffixName = My.MyProject.Computer.Name;
             this._Settings = null;
         }
 
@@ -139,7 +139,7 @@ namespace WelneNor
         {
             get
             {
-                return WelneNor.My.Resources.Resources.solneto_100x100;
+                return My.Resources.Resources.solneto_100x100;
             }
         }
 
@@ -195,7 +195,7 @@ namespace WelneNor
         {
             get
             {
-                return WelneNor.My.Resources.Resources.solneto_100x100;
+                return My.Resources.Resources.solneto_100x100;
             }
         }
 
@@ -246,16 +246,12 @@ namespace WelneNor
         }
 
         /// <summary>
-        /// The handler is copied to a local first, so an unsubscribe on another thread between the
-        /// null check and the call cannot cause a null call.
+        /// The handler is read once, so an unsubscribe on another thread between the null check
+        /// and the call cannot cause a null call.
         /// </summary>
         internal void RaiseSettingAction(ref J2BasePI.PluginSettingsEventArgs e)
         {
-            J2BasePI.PluginSettingsEventHandler r = this.SettingsActionEvent;
-            if (r != null)
-            {
-                r(this, e);
-            }
+            this.SettingsActionEvent?.Invoke(this, e);
         }
 
         /// <summary>
@@ -280,13 +276,9 @@ namespace WelneNor
                 {
                     Cancel = true
                 };
-                CancelEventHandler myevent = this.PropertyGridSettingsEvent;
-                if (myevent != null)
-                {
-                    // The settings object is passed as the sender, so the handler edits it in
-                    // place before it is serialized below.
-                    myevent(mySettings, mye);
-                }
+                // The settings object is passed as the sender, so the handler edits it in place
+                // before it is serialized below.
+                this.PropertyGridSettingsEvent?.Invoke(mySettings, mye);
                 if (!mye.Cancel)
                 {
                     // The same event args are reused with the action switched to SetValue, so

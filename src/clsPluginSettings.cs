@@ -135,7 +135,7 @@ namespace WelneNor
             XmlSerializer serializer = new XmlSerializer(typeof(clsPluginSettings));
             
             // read byte to memory
-            using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
+            using (MemoryStream stream = new MemoryStream())
             {
                 // The text is written as UTF-8, the encoding SerializeToXML reads it back with.
                 byte[] bytes = Encoding.UTF8.GetBytes(XMLString);
@@ -169,7 +169,7 @@ namespace WelneNor
             {
                 XmlSerializer serializer = new XmlSerializer(this.GetType());
 
-                using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
+                using (MemoryStream stream = new MemoryStream())
                 {
                     serializer.Serialize(stream, this);
                     stream.Seek(0, SeekOrigin.Begin);
@@ -179,7 +179,7 @@ namespace WelneNor
                     stream.Close();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Debugger.Break();
             }

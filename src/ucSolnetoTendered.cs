@@ -62,14 +62,13 @@ namespace WelneNor
             }
         }
 
-        private Object FormatString
+        private string FormatString
         {
             get
             {
-                var _Format = "#,##0{0}";
                 // The format gets one '0' per decimal place, so 2 gives "#,##0.00" and 0 or less
                 // gives "#,##0".
-                return string.Format(_Format, DecimalPlaces <= 0 ? (object)"" : new StringBuilder(".").Insert(1, "0", DecimalPlaces));
+                return string.Format("#,##0{0}", DecimalPlaces <= 0 ? (object)"" : new StringBuilder(".").Insert(1, "0", DecimalPlaces));
             }
         }
 
@@ -268,17 +267,8 @@ namespace WelneNor
                 if (TenderedAmount != value)
                 {
                     _TenderedAmount = value;
-                    PropertyChangedEventHandler PropertyChangedEvent = this.PropertyChanged;
-                    if (PropertyChangedEvent != null)
-                    {
-                        PropertyChangedEvent((object)this, new PropertyChangedEventArgs("TenderedAmount"));
-                    }
-
-                    var TenderedAmountChangedEvent = this.TenderedAmountChanged;
-                    if (TenderedAmountChangedEvent != null)
-                    {
-                        TenderedAmountChangedEvent(this, EventArgs.Empty);
-                    }
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("TenderedAmount"));
+                    TenderedAmountChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
@@ -321,7 +311,7 @@ namespace WelneNor
         {
             // The description is left-aligned in the width left over after a 10-character amount
             // column and a colon. For 40 characters per line that is {0,-29}:{1,10}.
-            return string.Format("{0,-" + ((PrinterCharactersPerLine - 10) - 1) + "}:{1,10}", Description, TenderedAmount.ToString((string)this.FormatString));
+            return string.Format("{0,-" + ((PrinterCharactersPerLine - 10) - 1) + "}:{1,10}", Description, TenderedAmount.ToString(this.FormatString));
         }
 
         public List<TenderedPaymentBreakdown> GetTenderedPaymentBreakdownList()
@@ -340,11 +330,7 @@ namespace WelneNor
 
         public void RaiseButtonStatusEvent()
         {
-            var SetButtonStatusEvent = this.SetButtonStatus;
-            if (SetButtonStatusEvent != null)
-            {
-                SetButtonStatusEvent(this, _TenderedButtonStatusEventArgs);
-            }
+            SetButtonStatus?.Invoke(this, _TenderedButtonStatusEventArgs);
         }
 
         /// <summary>
@@ -373,7 +359,7 @@ namespace WelneNor
         private void CleanDirectory()
         {
             if (string.IsNullOrEmpty(Settings.WorkingDirectory))
-                throw  new J2.J2Errors.myAppException("Solneto Working Directory is not set!");
+                throw new myAppException("Solneto Working Directory is not set!");
 
             Settings.WorkingDirectory.ToDirectoryInfo().MakeSureDirectoryExists();
             // Only files named after this POSID are touched, so several tills can share one
@@ -431,8 +417,6 @@ namespace WelneNor
                 if (!decimal.TryParse((string)this.txtTenderedAount.Invoke(new Func<string>(() => txtTenderedAount.Text)), out Amount)) Amount = 0.0m;
                 if (Amount <= 0.0m) throw new myAppException("Invalid amount!");
 
-                var PayAmount = Amount.ToString();
-
                 DirectoryInfo d = Settings.WorkingDirectory.ToDirectoryInfo();
 
                 set_Status(null, enumAuthorisationStatus.InProgress);
@@ -444,7 +428,7 @@ namespace WelneNor
                 // The request is plain key=value lines. UserId is filled from the MerchantID
                 // setting.
                 string request = $"UserId={Settings.MerchantID}{Environment.NewLine}" +
-                                $"Amount={PayAmount}{Environment.NewLine}" +
+                                $"Amount={Amount}{Environment.NewLine}" +
                                 $"MerchantId={Settings.MerchantID}{Environment.NewLine}" +
                                 $"ShopId={Settings.ShopID}{Environment.NewLine}" +
                                 $"POSId={Settings.POSID}"
@@ -591,7 +575,7 @@ namespace WelneNor
         {
             // The image and button state are set only when the application object exists, which
             // keeps the designer from touching TenderedOption at design time.
-            if (J2.Project_Public.oApp is object)
+            if (Project_Public.oApp is object)
             {
                 this.PictureBox1.Image = TenderedOption.ButtonImage;
                 RaiseButtonStatusEvent();
