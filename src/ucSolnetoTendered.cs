@@ -372,7 +372,9 @@ namespace WelneNor
                     // Only the terminal states are cleared. Any other extension means the terminal
                     // program still holds this POS's request, so the caller stops instead of
                     // writing over it.
-                    case var @case when @case == ".Request".ToUpper() || @case == ".Executed".ToUpper() || @case == ".Aborted".ToUpper():
+                    case ".REQUEST":
+                    case ".EXECUTED":
+                    case ".ABORTED":
                         {
                             f.Delete();
                             break;
@@ -457,7 +459,7 @@ namespace WelneNor
                     set_Status(Status, enumAuthorisationStatus.InProgress);
                     switch (Status.ToUpperInvariant())
                     {
-                        case var @case when @case == "Executed".ToUpperInvariant():
+                        case "EXECUTED":
                             {
                                 // Deletes the Executed file so the finally block's cleanup finds
                                 // nothing left from this payment.
@@ -466,7 +468,7 @@ namespace WelneNor
                                 break;
                             }
 
-                        case var case1 when case1 == "Aborted".ToUpperInvariant():
+                        case "ABORTED":
                             {
                                 throw new myAppException("Aborted!");
                             }
@@ -474,7 +476,7 @@ namespace WelneNor
                         // If the file still has the Request extension past the lookout window, the
                         // terminal program never picked it up, so this fails early instead of
                         // waiting for the full timeout.
-                        case var case2 when case2 == "Request".ToUpperInvariant():
+                        case "REQUEST":
                             {
                                 if (T.Elapsed.Seconds > K_SolnetoLookout_Timeout)
                                     throw new myAppException("Solneto 'Lookout' software not running!");
