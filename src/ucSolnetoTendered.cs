@@ -83,15 +83,15 @@ namespace WelneNor
             {
                 if (_Settings is null)
                 {
-                    var SettingValue = new J2BasePI.PluginSettingsEventArgs
+                    var TheEvent = new J2BasePI.PluginSettingsEventArgs
                     {
                         SettingAction = default(J2BasePI.PluginSettingsEventArgs.enumSettingAction),
                         Plugin = (J2BasePI.iJ2BasePI)TenderedOption,
                         SettingName = "General"
                     };
-                    ((PI)TenderedOption).RaiseSettingAction(ref SettingValue);
-                    if (SettingValue.SettingValue != null)
-                        _Settings = clsPluginSettings.DeserializeFromXML(SettingValue.SettingValue);
+                    ((PI)TenderedOption).RaiseSettingAction(ref TheEvent);
+                    if (TheEvent.SettingValue != null)
+                        _Settings = clsPluginSettings.DeserializeFromXML(TheEvent.SettingValue);
                 }
                 return _Settings;
             }
@@ -410,7 +410,7 @@ namespace WelneNor
 
         protected override void OnGetAuthorisation()
         {
-            bool LookOutMsg = false;
+            bool FailureShown = false;
             try
             {
                 decimal Amount;
@@ -512,7 +512,7 @@ namespace WelneNor
             }
             catch (myAppException mex)
             {
-                LookOutMsg = true;
+                FailureShown = true;
                 Exception LogException = mex;
                 EventLog Log = null;
                 modLog.LogError(ref LogException, ref Log, 0);
@@ -525,7 +525,7 @@ namespace WelneNor
             }
             catch (Exception ex)
             {
-                LookOutMsg = true;
+                FailureShown = true;
                 EventLog Log = null;
                 modLog.LogError(ref ex, ref Log, 0);
                 set_Status(ex.Message, enumAuthorisationStatus.Failed);
@@ -549,7 +549,7 @@ namespace WelneNor
 
                 // The failure message stays visible for three seconds, then the status resets to
                 // NotStarted for a new attempt.
-                if (LookOutMsg)
+                if (FailureShown)
                 {
                     Thread.Sleep(3000);
                     set_Status(null, enumAuthorisationStatus.NotStarted);
