@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 
 using IBSPI;
 using J2;
@@ -14,7 +12,6 @@ using J2.J2Errors;
 using J2.J2Logs;
 using System.Threading;
 using Microsoft.VisualBasic.CompilerServices;
-using System.Runtime.CompilerServices;
 
 namespace WelneNor
 {
