@@ -145,7 +145,7 @@ namespace WelneNor
                 // constructor are returned instead of a deserialize error.
                 if (stream.Length > 0)
                 {
-                    // deseialize
+                    // deserialize
                     mySettings = (clsPluginSettings)serializer.Deserialize(stream);
                 }
                 else
